@@ -4,6 +4,7 @@ using System.IO;
 using Xunit;
 using Leap.Timesheet.Synchronisation.Receiver;
 
+[Collection("Sync notification service")]
 public class NoServiceTests
 {
     private static string Logged(Func<bool> action, out bool result)
